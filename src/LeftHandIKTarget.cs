@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LeftHandIKTarget : MonoBehaviour
+{
+    public string info = "Used only for finding left hand transform";
+}
