@@ -241,8 +241,8 @@ public class InGameController : NetworkBehaviour
         GameObject player = Instantiate(playerPrefab, spawnpoint.position, Quaternion.LookRotation(spawnpoint.forward));
 
         Player pl = player.GetComponent<Player>();
-        pl.NetworkmyTeam = team;
-        pl.NetworkownerID = ID;
+        pl.myTeam = team;
+        pl.ownerID = ID;
 
         //Spawn on network
         NetworkServer.Spawn(player, owner);
