@@ -41,6 +41,7 @@ public class LobbyManager : MonoBehaviour {
 
     string publicIp;
     [SerializeField] string version;
+    [SerializeField] string publicIpService = "https://api.ipify.org";
     bool initialized;
 
     private void Start() {
@@ -51,7 +52,7 @@ public class LobbyManager : MonoBehaviour {
         networkManager = FindObjectOfType<NetworkManager>();
 
         version = Application.version;
-        publicIp = new WebClient().DownloadString("https://api.ipify.org");
+        publicIp = new WebClient().DownloadString(publicIpService);
 
         lobbyList = Callback<LobbyMatchList_t>.Create(OnGetLobbyList);
         lobbyDataUpdated = Callback<LobbyDataUpdate_t>.Create(OnGetLobbyData);

@@ -35,6 +35,8 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+    using UnityEngine.Events;
+
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
@@ -53,12 +55,27 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        public float value;
+        public UnityEvent<float> onValueChanged = new UnityEvent<float>();
+        float current;
+
+        /// <summary>A new value calls the listeners, as the engine's slider does.</summary>
+        public float value
+        {
+            get => current;
+            set { if (current != value) { current = value; onValueChanged.Invoke(value); } }
+        }
     }
 
     public class Toggle : Behaviour
     {
-        public bool isOn;
+        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
+        bool current;
+
+        public bool isOn
+        {
+            get => current;
+            set { if (current != value) { current = value; onValueChanged.Invoke(value); } }
+        }
     }
 
     public class VerticalLayoutGroup : Behaviour { }
