@@ -8,7 +8,7 @@ public class WaterTexture : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        
+        CheckMaterial();
     }
 
     /// <summary>

@@ -16,6 +16,7 @@ namespace UnityEngine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
+        static readonly HashSet<Object> dying = new HashSet<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
         static int building;
@@ -33,6 +34,7 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToList()) Kill(g);
             objects.Clear();
             pendingDestroy.Clear();
+            dying.Clear();
             scenes.Clear();
             sceneToLoad = null;
             activeScene = -1;
@@ -65,9 +67,7 @@ namespace UnityEngine
 
         internal static IEnumerable<Component> LiveComponents(Type type, bool includeInactive) =>
             LiveObjects().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components)
-                .Where(c => type.IsInstanceOfType(c) && !c.destroyed && !Pending(c.gameObject));
-
-        static bool Pending(GameObject g) => pendingDestroy.Any(p => ReferenceEquals(p.obj, g) && p.at <= Time.time);
+                .Where(c => type.IsInstanceOfType(c) && !c.destroyed && !dying.Contains(c.gameObject));
 
         public static IEnumerable<T> Find<T>(bool includeInactive = false) where T : Component =>
             LiveComponents(typeof(T), includeInactive).Cast<T>();
@@ -217,6 +217,7 @@ namespace UnityEngine
                 Kill(p.obj);
             }
             objects.RemoveAll(g => g.destroyed);
+            dying.Clear();
             if (sceneToLoad != null)
             {
                 string s = sceneToLoad;
@@ -231,6 +232,7 @@ namespace UnityEngine
         {
             if ((object)obj == null || obj.destroyed) return;
             pendingDestroy.Add((obj, Time.time + t));
+            if (t <= 0f) dying.Add(obj);
         }
 
         static void Kill(Object obj)
