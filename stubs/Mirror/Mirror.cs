@@ -50,6 +50,9 @@ namespace Mirror
         public bool isClientOnly => isClient && !NetworkServer.active;
         public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
         public bool hasAuthority => netIdentity != null && netIdentity.hasAuthority;
+
+        /// <summary>The weaver's check at the top of a [ClientRpc(includeOwner = false)] method.</summary>
+        public static bool SkipsOwner(NetworkBehaviour behaviour) => behaviour.hasAuthority;
     }
 
     public class NetworkAnimator : NetworkBehaviour
