@@ -103,6 +103,8 @@ public static class Commands
         StringBuilder s = new StringBuilder();
         foreach (TMP_Text t in Engine.Find<TMP_Text>().Where(t => t.enabled && t.text != ""))
             s.AppendLine(t.gameObject.name + ": " + t.text);
+        foreach (UnityEngine.UI.Image image in Engine.Find<UnityEngine.UI.Image>().Where(i => i.sprite != null))
+            s.AppendLine(image.gameObject.name + ": [" + image.sprite.name + "]");
         foreach (UnityEngine.UI.Slider slider in Engine.Find<UnityEngine.UI.Slider>())
             s.AppendLine(slider.gameObject.name + ": " + slider.value.ToString(Invariant));
         foreach (UnityEngine.UI.Toggle toggle in Engine.Find<UnityEngine.UI.Toggle>())

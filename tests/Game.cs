@@ -14,12 +14,17 @@ public static class Game
         Debug.Logged += log.Add;
     }
 
-    public static void Start(bool keepSettings = false)
+    public static readonly string Lobbies = Path.Combine(Path.GetTempPath(), "game-tests-lobbies");
+
+    /// <summary>A copy of the program, signed in to Steam as that user and with its own settings file.</summary>
+    public static void Start(bool keepSettings = false, string user = "Player", ulong id = 76561197960265729)
     {
-        string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs");
+        string prefs = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + user);
         if (!keepSettings) File.Delete(prefs);
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
-        Environment.SetEnvironmentVariable("STEAM_LOBBY_DIR", Path.Combine(Path.GetTempPath(), "game-tests-lobbies"));
+        Environment.SetEnvironmentVariable("STEAM_LOBBY_DIR", Lobbies);
+        Environment.SetEnvironmentVariable("STEAM_USER_NAME", user);
+        Environment.SetEnvironmentVariable("STEAM_USER_ID", id.ToString());
         log.Clear();
         Scenes.Start();
     }

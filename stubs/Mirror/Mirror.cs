@@ -53,6 +53,9 @@ namespace Mirror
 
         /// <summary>The weaver's check at the top of a [ClientRpc(includeOwner = false)] method.</summary>
         public static bool SkipsOwner(NetworkBehaviour behaviour) => behaviour.hasAuthority;
+
+        /// <summary>The weaver's check at the top of a [Command]: a client with no server sends it nowhere.</summary>
+        public static bool NoServer() => NetworkClient.active && !NetworkServer.active;
     }
 
     public class NetworkAnimator : NetworkBehaviour
