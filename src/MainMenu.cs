@@ -9,6 +9,7 @@ public class MainMenu : MonoBehaviour
 {
     private Canvas canvas;
     private NetworkManager networkManager;
+    private CustomNetworkDiscovery networkDiscovery;
     private AudioSource audioSrc;
 
     private AudioSource MusicSource;
@@ -68,6 +69,7 @@ public class MainMenu : MonoBehaviour
     {
         canvas = GetComponentInChildren<Canvas>();
         networkManager = FindObjectOfType<NetworkManager>();
+        networkDiscovery = FindObjectOfType<CustomNetworkDiscovery>();
         audioSrc = GetComponent<AudioSource>();
 
         // Expects an object named "Music" in the scene; Find returns null otherwise and
@@ -96,6 +98,9 @@ public class MainMenu : MonoBehaviour
         }
 
         MinimumWindowSize.Set(width, height);
+
+        // Look for LAN servers
+        networkDiscovery.StartDiscovery();
     }
 
     private void Update()
@@ -140,6 +145,15 @@ public class MainMenu : MonoBehaviour
     public void HostGame()
     {
         networkManager.StartHost();
+        networkDiscovery.AdvertiseServer();
+    }
+
+    /// <summary>
+    /// Wired to CustomNetworkDiscovery.OnServerFound; JoinGame connects to the last server found.
+    /// </summary>
+    public void OnDiscoveredServer(DiscoveryResponse info)
+    {
+        ipForGame = info.uri.Host;
     }
 
     public void JoinGame()

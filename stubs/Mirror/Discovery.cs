@@ -86,8 +86,9 @@ namespace Mirror.Discovery
 
         static IEnumerable<FieldInfo> Fields(Type t) => t.GetFields(BindingFlags.Instance | BindingFlags.Public);
 
-        static byte[] Encode(object message) => Encoding.UTF8.GetBytes(string.Join("\n",
-            Fields(message.GetType()).Select(f => f.Name + "=" + Convert.ToString(f.GetValue(message), CultureInfo.InvariantCulture))));
+        // A leading type line keeps a message with no fields from being an empty datagram.
+        static byte[] Encode(object message) => Encoding.UTF8.GetBytes(string.Join("\n", new[] { message.GetType().Name }.Concat(
+            Fields(message.GetType()).Select(f => f.Name + "=" + Convert.ToString(f.GetValue(message), CultureInfo.InvariantCulture)))));
 
         static T Decode<T>(byte[] data) where T : new()
         {

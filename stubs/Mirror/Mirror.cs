@@ -68,7 +68,10 @@ namespace Mirror
         public static Transport activeTransport;
         public ushort port = 7777;
 
-        void Awake() => activeTransport = this;
+        void Awake()
+        {
+            if (activeTransport == null) activeTransport = this;
+        }
 
         public virtual Uri ServerUri() => new UriBuilder("kcp", System.Net.Dns.GetHostName(), port).Uri;
     }

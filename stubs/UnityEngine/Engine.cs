@@ -240,6 +240,7 @@ namespace UnityEngine
             if ((object)obj == null || obj.destroyed) return;
             if (obj is GameObject g)
             {
+                foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList()) Send(b, "OnDestroy");
                 foreach (Transform child in g.transform.children.ToList()) Kill(child.gameObject);
                 g.transform.parent?.children.Remove(g.transform);
                 foreach (Component c in g.components) c.destroyed = true;
@@ -247,6 +248,7 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
+                if (c is MonoBehaviour b && b.awoken) Send(b, "OnDestroy");
                 c.gameObject.components.Remove(c);
             }
             obj.destroyed = true;
