@@ -123,7 +123,6 @@ public static class Commands
     }
 
     static string Show(object v) =>
-        v is Component c ? (c == null ? "null" : c.gameObject.name) :
         v is UnityEngine.Object o ? (o == null ? "null" : o.name) :
         v is string str ? "\"" + str + "\"" :
         v is IEnumerable e ? "[" + string.Join(", ", e.Cast<object>().Select(Show)) + "]" :

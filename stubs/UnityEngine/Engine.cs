@@ -296,7 +296,6 @@ namespace UnityEngine
                 if (c is Transform || c.destroyed) continue;
                 Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 g.Attach(copy);
-                copy.name = c.name;
                 map[c] = copy;
             }
             foreach (Transform child in src.transform.children)

@@ -199,6 +199,7 @@ namespace UnityEngine
         }
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
+        public override string ToString() => value.ToString();
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
         public static int GetMask(params string[] layerNames)
