@@ -49,17 +49,20 @@ public class LobbyTests
         if (Directory.Exists(Game.Lobbies)) Directory.Delete(Game.Lobbies, true);
         HostLobby("hosty", HostId, "secret");
         HostLobby("opie", HostId + 2, "");
+        CSteamID blank = HostLobby("blank", HostId + 4, "");
+        SteamMatchmaking.SetLobbyData(blank, "name", "");
         CSteamID old = HostLobby("olde", HostId + 3, "");
         SteamMatchmaking.SetLobbyData(old, "version", "0.9");
 
         Browse();
-        Assert.Equal(2, Engine.Find<LobbyEntry>().Count());
+        Assert.Equal(3, Engine.Find<LobbyEntry>().Count());
+        Assert.Equal("Empty", Entry("").lobbyNameText.text);
         LobbyEntry locked = Entry("hosty's lobby"), open = Entry("opie's lobby");
         Assert.Equal(("1 / 10", "N/A", "locked"), (locked.lobbyPlayersText.text, locked.lobbyPingText.text, locked.lockImage.sprite.name));
         Assert.Equal("unlocked", open.lockImage.sprite.name);
 
         Game.Run("call MainMenu ShowServerBrowser", "call MainMenu ShowServerBrowser", "wait 1");
-        Assert.Equal(2, Engine.Find<LobbyEntry>().Count());
+        Assert.Equal(3, Engine.Find<LobbyEntry>().Count());
     }
 
     [Fact]

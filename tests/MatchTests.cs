@@ -97,7 +97,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void RocketExplodesHurtsInRadiusAndEmptyLauncherGoesBackToSlotOne()
+    public void ScrollSkipsEmptyLaunchersExplosionHurtsInRadiusAndEmptyLauncherGoesBackToSlotOne()
     {
         Match.Host(bobSpawned: true);
         Player me = Match.Me, bob = Match.Bob;
@@ -107,19 +107,19 @@ public class MatchTests
         Game.Run("press Alpha4", "wait 0.6");
         Assert.Equal("Assault Rifle", Game.Text("WeaponName"));
 
-        wm.RefillAmmo(3);
-        Assert.Equal("Picked up 'Rocket Launcher' ammo", Game.Text("Info"));
+        wm.RefillAmmo(5);
+        Assert.Equal("Picked up 'Grenade Launcher' ammo", Game.Text("Info"));
         Game.Run("axis Mouse ScrollWheel -1", "wait 0.6", "axis Mouse ScrollWheel -1", "wait 0.6", "axis Mouse ScrollWheel -1", "wait 0.6");
-        Assert.Equal("Rocket Launcher", Game.Text("WeaponName"));
-        Assert.Equal("Ammo: 6", Game.Text("WeaponAmmo"));
+        Assert.Equal("Grenade Launcher", Game.Text("WeaponName"));
+        Assert.Equal("Ammo: 3", Game.Text("WeaponAmmo"));
 
         Game.Run("press Q", "frames 1");
         Game.Find<Recoil>().transform.localRotation = Quaternion.identity;
         Game.Run("press Mouse0", "wait 0.5");
-        Assert.Equal(50f, bob.GetHealth());
-        Assert.Equal("Ammo: 5", Game.Text("WeaponAmmo"));
+        Assert.Equal(30f, bob.GetHealth());
+        Assert.Equal("Ammo: 2", Game.Text("WeaponAmmo"));
 
-        Scenes.weapons[3].ammo = 1;
+        Scenes.weapons[5].ammo = 1;
         Game.Run("wait 1", "press Mouse0", "wait 1");
         Assert.Equal("Assault Rifle", Game.Text("WeaponName"));
     }
@@ -190,6 +190,8 @@ public class MatchTests
         Match.Place(Match.Me, new Vector3(6, 0, 4));
         Game.Run("wait 2.1");
         Assert.Equal(65f, Match.Me.GetHealth());
+        Game.Run("remote bob cmd me:Player CMD_TakeDamage -50 0");
+        Assert.Equal(100f, Match.Me.GetHealth());
 
         Match.Place(Match.Me, new Vector3(14, 0, 4));
         Game.Run("frames 3");
@@ -266,5 +268,44 @@ public class MatchTests
         Game.Run("wait 31");
         Assert.Equal(winner, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(2, Engine.Find<InGameController>().Count());
+    }
+
+    [Fact]
+    public void SmokeHurtsTheOtherTeamEachSecond()
+    {
+        Match.Host();
+        GameObject cloud = Object.Instantiate(Scenes.weapons[4].projectile.GetComponent<Projectile>().explosion, new Vector3(0, 0, 0), Quaternion.identity);
+        cloud.GetComponent<Smoke>().SetData(1, 10, true, 0);
+        Match.Place(Match.Me, Vector3.zero);
+        Game.Run("wait 2.1");
+        Assert.Equal(80f, Match.Me.GetHealth());
+    }
+
+    [Fact]
+    public void AmmoPickupRequestForAnotherSpawnPointIsRefused()
+    {
+        Match.Host();
+        Game.Run("wait 21");
+        Ammo box = Engine.Find<Ammo>().First();
+        Game.Find<AmmoSpawner>().CMD_DestroyAmmo(box.index == 0 ? 1 : 0, box.gameObject);
+        Game.Run("frames 1");
+        Assert.Equal(3, Engine.Find<Ammo>().Count());
+    }
+
+    [Fact]
+    public void TiedVoteIsDrawnAmongTheTiedMapsOnly()
+    {
+        Match.Host();
+        MapVoteManager votes = Game.Find<MapVoteManager>();
+        votes.firstMapVotes = 2;
+        votes.secondMapVotes = 2;
+        votes.thirdMapVotes = 1;
+        var drawn = Enumerable.Range(0, 40).Select(_ => votes.GetMostVotedMap()).Distinct().ToList();
+        Assert.Equal(new[] { votes.firstMap, votes.secondMap }.OrderBy(m => m.name), drawn.OrderBy(m => m.name));
+
+        votes.thirdMapVotes = 2;
+        Assert.Equal(3, Enumerable.Range(0, 60).Select(_ => votes.GetMostVotedMap()).Distinct().Count());
+        votes.thirdMapVotes = 3;
+        Assert.Equal(votes.thirdMap, votes.GetMostVotedMap());
     }
 }
