@@ -232,21 +232,21 @@ namespace UnityEngine
             else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
         }
 
+        /// <summary>Round shapes as spheres: the capsule as three along its segment, a box as its centre.</summary>
+        static IEnumerable<(Vector3 centre, float radius)> Spheres(Collider c)
+        {
+            if (c is CharacterController cc)
+            {
+                var (a, b) = cc.Segment();
+                return new[] { (a, cc.radius), ((a + b) / 2f, cc.radius), (b, cc.radius) };
+            }
+            return new[] { (c.transform.TransformPoint(c.center), c is SphereCollider s ? s.WorldRadius : 0f) };
+        }
+
         static bool Overlap(Collider a, Collider b)
         {
-            // Sample the smaller shape's centre region against the other shape.
-            Vector3 pa = a is CharacterController ca ? ca.transform.position + ca.center : a.transform.TransformPoint(a.center);
-            float ra = a is SphereCollider sa ? sa.WorldRadius : a is CharacterController cc ? cc.radius : 0f;
-            if (a is BoxCollider) { (a, b) = (b, a); pa = b is CharacterController cb ? cb.transform.position + cb.center : b.transform.TransformPoint(b.center); ra = b is SphereCollider sb ? sb.WorldRadius : b is CharacterController c2 ? c2.radius : 0f; }
-            if (a is CharacterController chr)
-            {
-                var (s0, s1) = chr.Segment();
-                foreach (Vector3 p in new[] { s0, (s0 + s1) / 2f, s1 })
-                    if ((b.Closest(p, out bool i) - p).magnitude <= chr.radius || i) return true;
-                return false;
-            }
-            Vector3 q = b.Closest(pa, out bool inside);
-            return inside || (q - pa).magnitude <= ra;
+            if (a is BoxCollider) (a, b) = (b, a);
+            return Spheres(a).Any(s => (b.Closest(s.centre, out bool inside) - s.centre).magnitude <= s.radius || inside);
         }
 
         internal static void Step()
