@@ -35,10 +35,11 @@ public static class Commands
             case "hold": Input.Press(Key(w[1]), false); return "";
             case "release": Input.Release(Key(w[1])); return "";
             case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), float.Parse(w[^1], Invariant)); return "";
-            case "call": return Call(Component(w[1]), w[2], w.Skip(3).ToArray());
+            case "call": Call(Component(w[1]), w[2], w.Skip(3).ToArray()); Frames(1); return "";
             case "type":
                 GameObject field = GameObject.Find(w[1]) ?? throw new ArgumentException("no active object " + w[1]);
                 field.GetComponent<TMP_InputField>().EndEdit(System.Text.RegularExpressions.Regex.Match(line, @"^\s*type\s+\S+ ?(.*)$").Groups[1].Value);
+                Frames(1);
                 return "";
             case "screen": return Screen();
             case "inspect": return Inspect(Component(w[1]));
@@ -64,14 +65,14 @@ public static class Commands
         return c ?? throw new ArgumentException("no live " + spec);
     }
 
-    static string Call(object target, string method, string[] args)
+    static void Call(object target, string method, string[] args)
     {
         // A method that a slider or toggle calls is reached by moving that control.
         if (Scenes.controls.TryGetValue((target, method), out Behaviour control))
         {
             if (control is UnityEngine.UI.Slider slider) slider.value = float.Parse(args[0], Invariant);
             else ((UnityEngine.UI.Toggle)control).isOn = bool.Parse(args[0]);
-            return "";
+            return;
         }
         MethodInfo m = null;
         for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
@@ -82,7 +83,6 @@ public static class Commands
         object[] values = ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
         try { m.Invoke(target, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        return "";
     }
 
     static object Parse(string text, Type type)
