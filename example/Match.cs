@@ -135,7 +135,7 @@ public static partial class Scenes
         player.AddComponent<CharacterController>();
         player.AddComponent<AudioSource>();
         player.AddComponent<Animator>();
-        player.AddComponent<NetworkAnimator>().animator = player.GetComponent<Animator>();
+        player.AddComponent<NetworkAnimator>();
         Player p = player.AddComponent<Player>();
         WeaponManager wm = player.AddComponent<WeaponManager>();
         player.AddComponent<LeftHandIK>();

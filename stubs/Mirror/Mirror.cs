@@ -58,10 +58,7 @@ namespace Mirror
         public static bool NoServer() => NetworkClient.active && !NetworkServer.active;
     }
 
-    public class NetworkAnimator : NetworkBehaviour
-    {
-        public Animator animator;
-    }
+    public class NetworkAnimator : NetworkBehaviour { }
 
     public class Transport : MonoBehaviour
     {

@@ -23,7 +23,6 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider;
-        public GameObject gameObject => collider.gameObject;
     }
 
     public class ControllerColliderHit
@@ -198,7 +197,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public bool useGravity;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {

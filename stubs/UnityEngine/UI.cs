@@ -100,18 +100,15 @@ namespace TMPro
 
         public string text = "";
         public bool resetOnDeActivation;
-        public bool isFocused { get; private set; }
         public SubmitEvent onEndEdit = new SubmitEvent();
 
         public void Select()
         {
-            isFocused = true;
             EventSystem.current?.SetSelectedGameObject(gameObject);
         }
 
         public void DeactivateInputField()
         {
-            isFocused = false;
             if (resetOnDeActivation) text = "";
         }
 
