@@ -261,8 +261,9 @@ public static partial class Scenes
         Make<Light>("Alive Light").tag = "Alive";
         Make<Light>("Undead Light").tag = "Undead";
 
-        BoxCollider waterBox = Box("Water", new Vector3(0, 3, -12), new Vector3(8, 3, 8), true, "Water");
+        BoxCollider waterBox = Box("Water", new Vector3(0, 3, -12), new Vector3(1, 3, 1), true, "Water");
         waterBox.center = new Vector3(0, -1.5f, 0);
+        waterBox.transform.localScale = new Vector3(8, 1, 8);
         Material waterMat = Mat("water");
         waterMat.SetFloat("_Wavelength", 4f);
         waterMat.SetFloat("_Speed", 1f);

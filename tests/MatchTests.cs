@@ -143,6 +143,7 @@ public class MatchTests
         Assert.NotNull(GameObject.Find("SkeletonOverlay"));
         Assert.NotNull(GameObject.Find("UndeadProps"));
         Assert.Equal("undead skybox", RenderSettings.skybox.name);
+        Assert.Equal(Game.Find<Water>().skeletonColor, Game.Find<Water>().GetComponent<MeshRenderer>().material.color);
         Assert.Equal(100f, me.GetHealth());
     }
 
@@ -177,6 +178,12 @@ public class MatchTests
         Match.Place(Match.Me, new Vector3(0, 0, 0));
         Game.Run("wait 20.5");
         Assert.Equal(3, Engine.Find<Ammo>().Count());
+
+        // The storm and the water run all the while.
+        Assert.True(Game.Find<Lighting>().GetComponentsInChildren<ParticleSystem>().Sum(p => p.timesPlayed) > 3);
+        Material water = Game.Find<WaterTexture>().GetComponent<MeshRenderer>().material;
+        Assert.True(water.mainTextureOffset.y > 4f);
+        Assert.Equal(4f / 8f, water.GetFloat("_Wavelength"));
     }
 
     [Fact]
