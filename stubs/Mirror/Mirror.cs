@@ -158,10 +158,7 @@ namespace Mirror
         /// <summary>A command from a simulated machine, by method name, run on the server's object.</summary>
         public static void SendCommand(NetworkConnectionToClient conn, NetworkBehaviour target, string method, Func<Type, object> argument)
         {
-            MethodInfo m = null;
-            for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
-                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == method);
+            MethodInfo m = Engine.Method(target.GetType(), method);
             CommandAttribute command = m?.GetCustomAttribute<CommandAttribute>();
             if (command == null) { Debug.LogError("No command " + method + " on " + target.GetType().Name); return; }
             if (command.requiresAuthority && target.netIdentity.connectionToClient != conn)

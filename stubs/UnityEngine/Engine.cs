@@ -24,8 +24,6 @@ namespace UnityEngine
         static string sceneToLoad;
         internal static int activeScene = -1;
         public static bool quit;
-        /// <summary>Runs at the start of each frame before any script (the network and Steam stand-ins).</summary>
-        public static event Action BeforeFrame;
         /// <summary>Runs after a scene has loaded and woken.</summary>
         public static event Action<string> SceneLoaded;
 
@@ -40,9 +38,7 @@ namespace UnityEngine
             activeScene = -1;
             quit = false;
             Time.time = 0f;
-            Time.frameCount = 0;
             Input.Clear();
-            BeforeFrame = null;
             SceneLoaded = null;
         }
 
@@ -126,7 +122,8 @@ namespace UnityEngine
 
         internal static int SceneIndex(string name) => scenes.FindIndex(s => s.name == name);
 
-        static void DoLoadScene(string name)
+        /// <summary>Loads a scene at once; a script's load waits for the end of the frame.</summary>
+        public static void Load(string name)
         {
             int index = SceneIndex(name);
             if (index < 0) { Debug.LogError("Scene '" + name + "' is not in the build"); return; }
@@ -144,20 +141,12 @@ namespace UnityEngine
             SceneLoaded?.Invoke(name);
         }
 
-        /// <summary>Loads a scene at once (the program's first scene).</summary>
-        public static void Load(string name)
-        {
-            DoLoadScene(name);
-        }
-
         // ---- frames ----
 
         public static void Frame()
         {
-            Time.frameCount++;
             Time.time += Time.deltaTime;
             Input.BeginFrame();
-            BeforeFrame?.Invoke();
             Physics.Step();
 
             List<MonoBehaviour> live = LiveBehaviours();
@@ -222,7 +211,7 @@ namespace UnityEngine
             {
                 string s = sceneToLoad;
                 sceneToLoad = null;
-                DoLoadScene(s);
+                Load(s);
             }
         }
 
@@ -344,7 +333,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime => 1f / 60f;
         public static float unscaledDeltaTime => deltaTime;
-        public static int frameCount { get; internal set; }
     }
 
     public enum KeyCode
