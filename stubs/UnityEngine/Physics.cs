@@ -150,13 +150,15 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             CollisionFlags flags = CollisionFlags.None;
+            // Nothing is made or destroyed while the controller moves, so the solids are found once.
+            List<Collider> solids = Physics.Solids(this);
             int steps = Math.Max(1, (int)Math.Ceiling(motion.magnitude / (radius * 0.5f)));
             for (int s = 0; s < steps; s++)
             {
                 transform.position += motion / steps;
                 if (!enabled) continue;
                 for (int pass = 0; pass < 3; pass++)
-                    foreach (Collider other in Physics.Solids(this))
+                    foreach (Collider other in solids)
                     {
                         var (a, b) = Segment();
                         foreach (Vector3 sphere in new[] { a, (a + b) / 2f, b })
@@ -185,7 +187,7 @@ namespace UnityEngine
             if ((flags & CollisionFlags.Below) == 0 && enabled && motion.y <= 0)
             {
                 Vector3 foot = Segment().a;
-                foreach (Collider other in Physics.Solids(this))
+                foreach (Collider other in solids)
                     if ((other.Closest(foot, out _) - foot).magnitude < radius + 0.02f && other.Closest(foot, out _).y < foot.y - radius * 0.5f)
                         flags |= CollisionFlags.Below;
             }
@@ -215,7 +217,7 @@ namespace UnityEngine
 
         internal static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
 
-        internal static IEnumerable<Collider> Solids(Collider self) =>
+        internal static List<Collider> Solids(Collider self) =>
             All().Where(c => c != self && !c.isTrigger && !Ignored(self, c) && c.gameObject != self.gameObject).ToList();
 
         internal static void Forget(GameObject g)
