@@ -408,6 +408,8 @@ public class Player : NetworkBehaviour {
             }
         }
         else {
+            underwater = false;
+
             // Above water
             if (UI.waterOverlay.activeSelf) {
                 UI.waterOverlay.SetActive(false);
@@ -591,7 +593,7 @@ public class Player : NetworkBehaviour {
 
             // Death effect
             Destroy(
-                Instantiate(angelDeathPrefab, transform.position, Quaternion.LookRotation(Vector3.up)), 
+                Instantiate(myTeam == 0 ? angelDeathPrefab : skeletonDeathPrefab, transform.position, Quaternion.LookRotation(Vector3.up)), 
             1f);
         }
 

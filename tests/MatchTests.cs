@@ -66,10 +66,15 @@ public class MatchTests
         Game.Run("wait 3");
         Assert.True(me.GetHealth() < 100f);
 
-        Match.Place(me, new Vector3(0, 0, 0));
+        // Out of the water's side with the head still below its surface: breath comes back.
+        float health = me.GetHealth();
+        Match.Place(me, new Vector3(-6, 0, -12));
         Game.Run("frames 3");
         Assert.Null(GameObject.Find("WaterOverlay"));
         Assert.Equal(0.01f, RenderSettings.fogDensity);
+        Game.Run("wait 3.5");
+        Assert.Equal(3f, me.GetBreath());
+        Assert.Equal(health, me.GetHealth());
     }
 
     [Fact]
@@ -131,6 +136,7 @@ public class MatchTests
         Match.Place(Match.Me, new Vector3(22, 0, 0));
         Game.Run("frames 3");
         Assert.Null(Match.Me);
+        Assert.NotNull(GameObject.Find("AngelDeath(Clone)"));
         Assert.Equal("Killed by: yourself", Game.Text("KilledBy"));
         Assert.Equal("Respawning as <b>a skeleton</b> in 3 seconds..", Game.Text("Respawning"));
         Assert.NotEmpty(Engine.Find<DeathCamera>());
@@ -145,6 +151,11 @@ public class MatchTests
         Assert.Equal("undead skybox", RenderSettings.skybox.name);
         Assert.Equal(Game.Find<Water>().skeletonColor, Game.Find<Water>().GetComponent<MeshRenderer>().material.color);
         Assert.Equal(100f, me.GetHealth());
+
+        Match.Place(me, new Vector3(22, 0, 0));
+        Game.Run("frames 3");
+        Assert.NotNull(GameObject.Find("SkeletonDeath(Clone)"));
+        Assert.Null(GameObject.Find("AngelDeath(Clone)"));
     }
 
     [Fact]

@@ -175,7 +175,12 @@ namespace UnityEngine
                                 while (k < 100f && Inside(other, sphere + n * k)) k *= 1.5f;
                                 push = k + radius;
                             }
-                            transform.position += n * (push + 1e-4f);
+                            // On walkable ground (within the 45 degree slope limit) a downward move is pushed
+                            // straight up, so standing on a slope does not slide down it.
+                            if (motion.y < 0 && n.y >= 0.7071f)
+                                transform.position += Vector3.up * (push / n.y + 1e-4f);
+                            else
+                                transform.position += n * (push + 1e-4f);
                             CollisionFlags f = n.y > 0.5f ? CollisionFlags.Below : n.y < -0.5f ? CollisionFlags.Above : CollisionFlags.Sides;
                             if ((flags & f) == 0)
                                 Engine.SendToObject(gameObject, "OnControllerColliderHit", new ControllerColliderHit { collider = other, normal = n, point = q });
