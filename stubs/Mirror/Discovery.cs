@@ -29,16 +29,20 @@ namespace Mirror.Discovery
             return BitConverter.ToInt64(bytes, 0);
         }
 
-        /// <summary>Begins answering requests.</summary>
+        /// <summary>Begins answering requests, and stops looking for servers.</summary>
         public void AdvertiseServer()
         {
+            clientUdp?.Close();
+            clientUdp = null;
             serverUdp?.Close();
             serverUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, serverBroadcastListenPort));
         }
 
-        /// <summary>Begins asking for servers, again every ActiveDiscoveryInterval seconds.</summary>
+        /// <summary>Begins asking for servers, again every ActiveDiscoveryInterval seconds, and stops advertising.</summary>
         public void StartDiscovery()
         {
+            serverUdp?.Close();
+            serverUdp = null;
             clientUdp?.Close();
             clientUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             nextRequestAt = 0f;

@@ -219,6 +219,11 @@ namespace Mirror
 
         public void StartClient()
         {
+            if (string.IsNullOrWhiteSpace(networkAddress))
+            {
+                Debug.LogError("StartClient: the network address is empty, no client started");
+                return;
+            }
             Debug.Log("Starting client, connecting to " + networkAddress);
             NetworkClient.active = true;
             NetworkClient.connection = new NetworkConnectionToClient { connectionId = 0, address = networkAddress };
