@@ -103,7 +103,7 @@ public class LobbyTests
         Assert.Equal(1, SteamMatchmaking.GetNumLobbyMembers(lobby));
         Assert.Equal("", LobbyKickListener.kick.kickedReason);
 
-        Game.Run("press Escape", "call MainMenu JoinGame", "frames 2", "call UIManager Disconnect", "frames 2");
+        Game.Run("press Escape", "invite " + lobby.m_SteamID, "frames 3", "call UIManager Disconnect", "frames 2");
         Assert.Equal(Scenes.Menu, SceneManager.GetActiveScene().name);
         Assert.Null(GameObject.Find("Kicked"));
     }
