@@ -134,7 +134,7 @@ public class GameManager : NetworkBehaviour
         {
             if (timeLeft > 0f)
             {
-                timeLeft -= Time.deltaTime;
+                timeLeft = Mathf.Max(0f, timeLeft - Time.deltaTime);
 
                 if (!musicSrc.isPlaying && timeLeft <= 58f)
                 {

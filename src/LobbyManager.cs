@@ -310,6 +310,12 @@ public class LobbyManager : MonoBehaviour {
             encryptedPass
         );
 
+        SteamMatchmaking.SetLobbyData(
+            new CSteamID(callback.m_ulSteamIDLobby),
+            "publicIp",
+            publicIp
+        );
+
         // set the current lobby id for leaving when needed
         currentLobbyID = new CSteamID(callback.m_ulSteamIDLobby);
         PlayerPrefs.SetString("CurrentLobbyID", currentLobbyID.ToString());

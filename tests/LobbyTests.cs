@@ -55,6 +55,7 @@ public class LobbyTests
         SteamMatchmaking.SetLobbyData(old, "version", "0.9");
 
         Browse();
+        Assert.Contains("Lobby ip: 127.0.0.1", Game.log);
         Assert.Equal(3, Engine.Find<LobbyEntry>().Count());
         Assert.Equal("Empty", Entry("").lobbyNameText.text);
         LobbyEntry locked = Entry("hosty's lobby"), open = Entry("opie's lobby");

@@ -273,6 +273,7 @@ public class MatchTests
         Game.Run("wait 10");
         Assert.NotNull(GameObject.Find("GameEnd"));
         Assert.NotNull(GameObject.Find("Leaderboard"));
+        Assert.Equal("Time left: 0m 0s", Game.Text("Timer"));
         Assert.Empty(Engine.Find<Player>());
 
         MapVoteManager votes = Game.Find<MapVoteManager>();
