@@ -43,7 +43,7 @@ public static class Commands
                 return "";
             case "screen": return Screen();
             case "inspect": return Inspect(Component(w[1]));
-            case "remote": return Remote(w);
+            case "remote": return Remote(w, line);
             case "invite": Steamworks.SteamAPI.Invite(ulong.Parse(w[1])); return "";
             case "drop": NetworkClient.Disconnect(); Frames(1); return "";
             default: throw new ArgumentException("unknown command " + w[0]);
@@ -146,7 +146,7 @@ public static class Commands
             ?? throw new ArgumentException("no " + spec);
     }
 
-    static string Remote(string[] w)
+    static string Remote(string[] w, string line)
     {
         switch (w[2])
         {
@@ -154,9 +154,16 @@ public static class Commands
             case "drop": NetworkServer.Disconnect(Connection(w[1])); return "";
             case "cmd":
                 NetworkConnectionToClient conn = Connection(w[1]);
+                NetworkBehaviour target = (NetworkBehaviour)Target(w[3]);
                 string[] args = w.Skip(5).ToArray();
+                // A last parameter that is a string takes the rest of the line, as type does.
+                Type[] types = target.GetType().GetMethod(w[4], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?
+                    .GetParameters().Select(p => p.ParameterType).Where(t => t != typeof(NetworkConnectionToClient)).ToArray() ?? new Type[0];
+                if (types.LastOrDefault() == typeof(string) && args.Length > types.Length)
+                    args = args.Take(types.Length - 1).Append(System.Text.RegularExpressions.Regex.Match(line,
+                        @"^\s*(?:\S+\s+){" + (4 + types.Length) + @"}(.*)$").Groups[1].Value).ToArray();
                 int i = 0;
-                NetworkServer.SendCommand(conn, (NetworkBehaviour)Target(w[3]), w[4], t => i < args.Length ? Parse(args[i++], t) : null);
+                NetworkServer.SendCommand(conn, target, w[4], t => i < args.Length ? Parse(args[i++], t) : null);
                 return "";
             default: throw new ArgumentException("remote NAME join|cmd|drop");
         }
