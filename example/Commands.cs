@@ -74,15 +74,22 @@ public static class Commands
             else ((UnityEngine.UI.Toggle)control).isOn = bool.Parse(args[0]);
             return;
         }
-        MethodInfo m = null;
-        for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
-            m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .FirstOrDefault(x => x.Name == method);
+        MethodInfo m = Method(target, method);
         if (m == null) throw new ArgumentException(target.GetType().Name + " has no method " + method);
         ParameterInfo[] ps = m.GetParameters();
         object[] values = ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
         try { m.Invoke(target, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+    }
+
+    /// <summary>The method of that name on the target's type or the nearest base type.</summary>
+    static MethodInfo Method(object target, string method)
+    {
+        MethodInfo m = null;
+        for (Type t = target.GetType(); t != null && m == null; t = t.BaseType)
+            m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .FirstOrDefault(x => x.Name == method);
+        return m;
     }
 
     static object Parse(string text, Type type)
@@ -157,8 +164,8 @@ public static class Commands
                 NetworkBehaviour target = (NetworkBehaviour)Target(w[3]);
                 string[] args = w.Skip(5).ToArray();
                 // A last parameter that is a string takes the rest of the line, as type does.
-                Type[] types = target.GetType().GetMethod(w[4], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?
-                    .GetParameters().Select(p => p.ParameterType).Where(t => t != typeof(NetworkConnectionToClient)).ToArray() ?? new Type[0];
+                Type[] types = Method(target, w[4])?.GetParameters().Select(p => p.ParameterType)
+                    .Where(t => t != typeof(NetworkConnectionToClient)).ToArray() ?? new Type[0];
                 if (types.LastOrDefault() == typeof(string) && args.Length > types.Length)
                     args = args.Take(types.Length - 1).Append(System.Text.RegularExpressions.Regex.Match(line,
                         @"^\s*(?:\S+\s+){" + (4 + types.Length) + @"}(.*)$").Groups[1].Value).ToArray();
