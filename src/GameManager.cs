@@ -150,7 +150,7 @@ public class GameManager : NetworkBehaviour
                 {
                     gameEnded = true;
                     sceneCamera.enabled = true;
-                    sceneCamera.GetComponent<AudioListener>().enabled = false;
+                    sceneCamera.GetComponent<AudioListener>().enabled = true;
 
                     FindObjectOfType<UIManager>().ShowGameEnded();
 

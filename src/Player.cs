@@ -579,7 +579,7 @@ public class Player : NetworkBehaviour {
 
     [ClientRpc]
     void RPC_TakeDamage(float amount, int killerID) {
-        if (GameManager.game.gameEnded) {
+        if (GameManager.game.gameEnded || health <= 0) {
             return;
         }
 
@@ -776,7 +776,7 @@ public class Player : NetworkBehaviour {
             inElevator = true;
             gravity = -18;
         }
-        else if (collider.tag == "KillZone") {
+        else if (collider.tag == "KillZone" && hasAuthority) {
             TakeDamage(200, 0);
         }
     }

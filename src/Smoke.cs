@@ -1,9 +1,10 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Smoke : MonoBehaviour {
     Player player;
     public float interval = 1f;
-    float timeElapsed = 0f;
+    Dictionary<Player, float> timeElapsed = new Dictionary<Player, float>();
 
     int damageT;
     int damage;
@@ -21,10 +22,11 @@ public class Smoke : MonoBehaviour {
         if (canKill && other.tag == "Player") {
             player = other.GetComponent<Player>();
 
-            timeElapsed += Time.deltaTime;
+            timeElapsed.TryGetValue(player, out float elapsed);
+            timeElapsed[player] = elapsed + Time.deltaTime;
 
-            if (timeElapsed >= interval) {
-                timeElapsed = 0f;
+            if (timeElapsed[player] >= interval) {
+                timeElapsed[player] = 0f;
 
                 // damage type ifology
                 if (damageT == 0/*angel*/) {

@@ -342,7 +342,9 @@ public class WeaponManager : NetworkBehaviour {
                 shootPoint.localRotation = Quaternion.Euler(aimOffset);
 
                 RaycastHit hit;
-                Physics.Raycast(shootPoint.position, shootPoint.forward, out hit, 200f, hitMask | invisColliderLayer, QueryTriggerInteraction.Ignore);
+                if (!Physics.Raycast(shootPoint.position, shootPoint.forward, out hit, 200f, hitMask | invisColliderLayer, QueryTriggerInteraction.Ignore)) {
+                    hit.point = shootPoint.position + shootPoint.forward * 200f;
+                }
                 Vector3 direction = hit.point - shootPoint.position;
                 GameObject projectile = Instantiate(weapon.projectile, muzzlePos.position, Quaternion.LookRotation(direction));
                 Physics.IgnoreCollision(GetComponent<CharacterController>(), projectile.GetComponent<Collider>());
@@ -508,7 +510,7 @@ public class WeaponManager : NetworkBehaviour {
         if (tpWeapon && !weapon.isSmoke) {
             GameObject muzzle = Instantiate(muzzleFlashPrefab, tpWeapon.muzzlePos.position, Quaternion.LookRotation(tpWeapon.muzzlePos.forward));
             muzzle.layer = LayerMask.NameToLayer("Default");
-            muzzle.transform.SetParent(muzzlePos);
+            muzzle.transform.SetParent(tpWeapon.muzzlePos);
             muzzle.transform.localScale = Vector3.one / 1.5f;
 
             Destroy(muzzle, 0.5f);
@@ -536,7 +538,7 @@ public class WeaponManager : NetworkBehaviour {
 
             GameObject g = Instantiate(muzzleFlashPrefab, tpWeapon.muzzlePos.position, Quaternion.LookRotation(tpWeapon.muzzlePos.forward));
             g.layer = LayerMask.NameToLayer("Default");
-            g.transform.SetParent(muzzlePos);
+            g.transform.SetParent(tpWeapon.muzzlePos);
             g.transform.localScale = Vector3.one / 1.5f;
             
             Destroy(g, 0.5f);

@@ -127,12 +127,25 @@ public class MatchTests
         Scenes.weapons[5].ammo = 1;
         Game.Run("wait 1", "press Mouse0", "wait 1");
         Assert.Equal("Assault Rifle", Game.Text("WeaponName"));
+
+        // A rocket fired at the open sky, where the aim hits nothing, flies along the aim.
+        wm.RefillAmmo(3);
+        Game.Run("press Alpha4", "wait 0.6", "axis Mouse Y 40", "frames 1");
+        Game.Find<Recoil>().transform.localRotation = Quaternion.identity;
+        Game.Run("press Mouse0");
+        Assert.True(Game.Find<Projectile>().GetComponent<Rigidbody>().velocity.y > 30f);
     }
 
     [Fact]
     public void KillZoneDeathRespawnsOnTheOtherTeamWithItsLook()
     {
-        Match.Host();
+        Match.Host(bobSpawned: true);
+        // Bob's kill zone death is his own machine's to send, not this one's.
+        Match.Place(Match.Bob, new Vector3(22, 0, 0));
+        Game.Run("frames 3");
+        Assert.Equal(100f, Match.Bob.GetHealth());
+        Match.Place(Match.Bob, new Vector3(0, 0, 10));
+
         Match.Place(Match.Me, new Vector3(22, 0, 0));
         Game.Run("frames 3");
         Assert.Null(Match.Me);
@@ -162,13 +175,19 @@ public class MatchTests
     public void DeathByAnotherPlayerNamesHimAndCountsHisKill()
     {
         Match.Host(bobSpawned: true);
-        Game.Run($"remote bob cmd me:Player CMD_TakeDamage 250 {Match.BobController.ID}", "frames 2");
+        // A second hit that lands before the body goes is no second death.
+        Game.Run($"remote bob cmd me:Player CMD_TakeDamage 250 {Match.BobController.ID}", $"remote bob cmd me:Player CMD_TakeDamage 20 {Match.BobController.ID}", "frames 2");
         Assert.Equal("Killed by: bob", Game.Text("KilledBy"));
         Assert.Equal(1, Match.BobController.kills);
+        Assert.Equal("KD: 0 / 1", Game.Text("KD"));
+        Assert.Single(Engine.Find<DeathCamera>());
         Assert.Equal(Match.Bob.transform, Engine.Find<DeathCamera>().First().target);
 
         Game.Run($"remote bob cmd me:InGameController CMD_ShowKilled bob", "frames 1");
         Assert.Equal("Fragged bob", Game.Text("KilledName"));
+        Game.Run("wait 3.2");
+        Assert.Equal(1, Match.Me.myTeam);
+        Assert.Equal(2, Engine.Find<Player>().Count());
     }
 
     [Fact]
@@ -275,6 +294,7 @@ public class MatchTests
         Assert.NotNull(GameObject.Find("Leaderboard"));
         Assert.Equal("Time left: 0m 0s", Game.Text("Timer"));
         Assert.Empty(Engine.Find<Player>());
+        Assert.True(Game.Find<GameManager>().sceneCamera.GetComponent<AudioListener>().enabled);
 
         MapVoteManager votes = Game.Find<MapVoteManager>();
         Assert.DoesNotContain(votes.currentMap, new[] { votes.firstMap, votes.secondMap, votes.thirdMap });
@@ -290,14 +310,17 @@ public class MatchTests
     }
 
     [Fact]
-    public void SmokeHurtsTheOtherTeamEachSecond()
+    public void SmokeHurtsEachPlayerOfTheOtherTeamInItEachSecond()
     {
-        Match.Host();
+        Match.Host(bobSpawned: true);
         GameObject cloud = Object.Instantiate(Scenes.weapons[4].projectile.GetComponent<Projectile>().explosion, new Vector3(0, 0, 0), Quaternion.identity);
         cloud.GetComponent<Smoke>().SetData(1, 10, true, 0);
         Match.Place(Match.Me, Vector3.zero);
-        Game.Run("wait 2.1");
-        Assert.Equal(80f, Match.Me.GetHealth());
+        Match.Place(Match.Bob, new Vector3(0, 0, 1));
+        Game.Run("wait 1.6");
+        Assert.Equal((90f, 90f), (Match.Me.GetHealth(), Match.Bob.GetHealth()));
+        Game.Run("wait 0.5");
+        Assert.Equal((80f, 80f), (Match.Me.GetHealth(), Match.Bob.GetHealth()));
     }
 
     [Fact]
