@@ -45,6 +45,9 @@ public class AmmoSpawner : NetworkBehaviour
             return;
         }
 
+        // Taken: a second request before the deferred destroy no longer matches.
+        ammoBox.index = -1;
+
         DestroyAmmo(index, ammo);
     }
 

@@ -64,7 +64,7 @@ public class OptionsMenu : MonoBehaviour
             MusicSource.volume = volume;
 
         MusicvolumeTextValue.text = volume.ToString("0.0");
-        PlayerPrefs.SetFloat("musicVolume", MusicSource.volume);
+        PlayerPrefs.SetFloat("musicVolume", volume);
     }
 
     public void SetMouseSensitivity(float sensitivity)
@@ -114,7 +114,7 @@ public class OptionsMenu : MonoBehaviour
         Screen.fullScreen = true;
 
         PlayerPrefs.SetFloat("masterVolume", AudioListener.volume);
-        PlayerPrefs.SetFloat("musicVolume", MusicSource.volume);
+        PlayerPrefs.SetFloat("musicVolume", defaultMusicVolume);
         PlayerPrefs.SetFloat("mousesensitivity", MouseSensitivitySlider.value);
         PlayerPrefs.SetInt("fullscreen", System.Convert.ToInt32(FullscreenToggle.isOn));
     }

@@ -53,7 +53,7 @@ public class SceneSettings : MonoBehaviour {
     }
 
     private void SetGrass(int index) {
-        if (Ground[0] == null || angelGrass == null || undeadGrass == null) return;
+        if (Ground.Length == 0 || Ground[0] == null || angelGrass == null || undeadGrass == null) return;
 
         for (int i = 0; i < Ground.Length; i++) {
             Material myMaterial = index == 0 ? angelGrass[i] : undeadGrass[i];

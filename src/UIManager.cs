@@ -33,6 +33,7 @@ public class UIManager : NetworkBehaviour
     [Header("Info Text")]
     public TextMeshProUGUI infoText;
     public Color infoColor;
+    private Coroutine hideInfoText;
     
     [Header("Health & Overlays")]
     public GameObject angelOverlay;
@@ -297,9 +298,10 @@ public class UIManager : NetworkBehaviour
     public void ShowInfoText(string text) {
         infoText.color = infoColor;
         infoText.text = text;
-        // Each call starts another fade; an older coroutine still running can fade a newer message
-        // early.
-        StartCoroutine(HideInfoText(2f));
+        // A newer message stops the older fade, so it is shown its full two seconds.
+        if (hideInfoText != null)
+            StopCoroutine(hideInfoText);
+        hideInfoText = StartCoroutine(HideInfoText(2f));
     }
 
     IEnumerator HideInfoText(float duration) {

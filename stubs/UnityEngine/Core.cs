@@ -165,8 +165,10 @@ namespace UnityEngine
             Routine r = new Routine { body = routine };
             routines.Add(r);
             Engine.Step(this, r);
-            return new Coroutine();
+            return new Coroutine { routine = r };
         }
+
+        public void StopCoroutine(Coroutine routine) => routines.Remove(routine.routine);
 
         public void Invoke(string methodName, float time) =>
             routines.Add(new Routine { invokeName = methodName, resumeAt = Time.time + time });
@@ -249,7 +251,7 @@ namespace UnityEngine
         public Vector2 sizeDelta;
     }
 
-    public sealed class Coroutine { }
+    public sealed class Coroutine { internal MonoBehaviour.Routine routine; }
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
