@@ -29,8 +29,6 @@ public class DeathCamera : MonoBehaviour
     {
         if (target != null)
         {
-            Vector3 pointToLook = new Vector3(target.position.x, target.position.y + 1, target.position.z);
-
             // Aims at the target's own position.
             Vector3 dir = (target.position - transform.position).normalized;
             Quaternion newRot = Quaternion.LookRotation(dir);

@@ -109,18 +109,18 @@ public class LobbyManager : MonoBehaviour {
             // this is the lobby we want to work with
             if (lobbyIDs[i].m_SteamID == result.m_ulSteamIDLobby) {
                 // but only if its on the same version!
-                if (SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "version") == version) {
-                    string lobbyName = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "name");
+                if (SteamMatchmaking.GetLobbyData(lobbyIDs[i], "version") == version) {
+                    string lobbyName = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "name");
 
                     if (!listOfLobbyNames.Contains(lobbyName)) {
                         GameObject go = Instantiate(lobbyEntryPrefab);
                         LobbyEntry lobbyEntry = go.GetComponent<LobbyEntry>();
 
-                        lobbyEntry.lobbyID = (CSteamID)lobbyIDs[i].m_SteamID;
+                        lobbyEntry.lobbyID = lobbyIDs[i];
                         lobbyEntry.lobbyName = lobbyName;
-                        lobbyEntry.lobbyPlayers = SteamMatchmaking.GetNumLobbyMembers((CSteamID)lobbyIDs[i].m_SteamID);
+                        lobbyEntry.lobbyPlayers = SteamMatchmaking.GetNumLobbyMembers(lobbyIDs[i]);
 
-                        string encryptedPass = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "password");
+                        string encryptedPass = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "password");
                         lobbyEntry.lobbyPassword = Decrypt(encryptedPass, cryptKey);
 
                         lobbyEntry.SetLobbyData();
@@ -149,21 +149,21 @@ public class LobbyManager : MonoBehaviour {
                 // this is the lobby we want to work with
                 if (lobbyIDs[i].m_SteamID == result.m_ulSteamIDLobby) {
                     // but only if its on the same version!
-                    if (SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "version") == version) {
-                        string lobbyName = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "name");
+                    if (SteamMatchmaking.GetLobbyData(lobbyIDs[i], "version") == version) {
+                        string lobbyName = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "name");
 
                         if (!listOfLobbyNames.Contains(lobbyName)) {
                             GameObject go = Instantiate(lobbyEntryPrefab);
                             LobbyEntry lobbyEntry = go.GetComponent<LobbyEntry>();
 
-                            lobbyEntry.lobbyID = (CSteamID)lobbyIDs[i].m_SteamID;
+                            lobbyEntry.lobbyID = lobbyIDs[i];
                             lobbyEntry.lobbyName = lobbyName;
-                            lobbyEntry.lobbyPlayers = SteamMatchmaking.GetNumLobbyMembers((CSteamID)lobbyIDs[i].m_SteamID);
+                            lobbyEntry.lobbyPlayers = SteamMatchmaking.GetNumLobbyMembers(lobbyIDs[i]);
 
-                            string publicIp = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "publicIp");
+                            string publicIp = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "publicIp");
                             Debug.Log("Lobby ip: " + publicIp);
                             
-                            string encryptedPass = SteamMatchmaking.GetLobbyData((CSteamID)lobbyIDs[i].m_SteamID, "password");
+                            string encryptedPass = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "password");
                             lobbyEntry.lobbyPassword = Decrypt(encryptedPass, cryptKey);
 
                             lobbyEntry.SetLobbyData();
@@ -295,7 +295,7 @@ public class LobbyManager : MonoBehaviour {
         SteamMatchmaking.SetLobbyData(
             new CSteamID(callback.m_ulSteamIDLobby),
             "name",
-            SteamFriends.GetPersonaName().ToString() + "'s lobby"
+            SteamFriends.GetPersonaName() + "'s lobby"
         );
 
         SteamMatchmaking.SetLobbyData(

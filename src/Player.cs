@@ -201,7 +201,7 @@ public class Player : NetworkBehaviour {
 
         // Swimming handler
         if (inWater) {
-            swimming = (Input.GetKey(KeyCode.Space) || (moveX != 0 || moveZ != 0)) ? true : false;
+            swimming = Input.GetKey(KeyCode.Space) || moveX != 0 || moveZ != 0;
 
             if (swimming) {
                 if (Input.GetKey(KeyCode.Space)) {
@@ -351,8 +351,7 @@ public class Player : NetworkBehaviour {
     }
 
     void SetupTeam(int index) {
-        SceneSettings scene;
-        scene = FindObjectOfType<SceneSettings>();
+        SceneSettings scene = FindObjectOfType<SceneSettings>();
 
         if (scene != null) {
             scene.SetIndex(index);
@@ -769,8 +768,7 @@ public class Player : NetworkBehaviour {
     void OnTriggerEnter(Collider collider) {
         if (collider.tag == "Water") {
             inWater = true;
-            Transform col = collider.transform;
-            waterSurfaceHeight = col.position.y;
+            waterSurfaceHeight = collider.transform.position.y;
         }
         else if (collider.tag == "Elevator") {
             inElevator = true;

@@ -196,7 +196,7 @@ public class UIManager : NetworkBehaviour
 
         // Assumes a maximum of 100 health; 75 HP fills the bar to 0.75, and values above 100
         // overflow the bar.
-        float healthFill = playerHealth / (float)100;
+        float healthFill = playerHealth / 100f;
         healthBarFill.fillAmount = healthFill;
         healthText.text = "HP: " + playerHealth.ToString();
     }
@@ -362,7 +362,7 @@ public class UIManager : NetworkBehaviour
             int index = i + 3; //only weapons from index 3 on have ammo stacks.
 
             // maxAmmo of 0 gives NaN or infinity here, and the empty branch is then skipped.
-            float amount = (float)weaponMan.weapons[index].ammo / (float)weaponMan.weapons[index].maxAmmo;
+            float amount = (float)weaponMan.weapons[index].ammo / weaponMan.weapons[index].maxAmmo;
             weaponAmmoFills[i].fillAmount = amount;
             if (amount == 0) {
                 weaponIcons[index].color = new Color(0f, 0f, 0f, 0.5f);

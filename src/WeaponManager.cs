@@ -107,7 +107,7 @@ public class WeaponManager : NetworkBehaviour {
 
         mouseX = Input.GetAxis("Mouse X");
         mouseY = Input.GetAxis("Mouse Y");
-        isAiming = weapon.canAim && Input.GetMouseButton(1) ? true : false;
+        isAiming = weapon.canAim && Input.GetMouseButton(1);
 
         float camDeltaFov;
         float weaponCamDeltaFov;
@@ -232,7 +232,7 @@ public class WeaponManager : NetworkBehaviour {
     }
 
     private void Animations () {
-        bool isMoving = player.IsGrounded() && player.IsMoving() ? true : false;
+        bool isMoving = player.IsGrounded() && player.IsMoving();
         anim.SetBool("Moving", isMoving);
     }
 
