@@ -17,12 +17,12 @@ public class FpWeapon : MonoBehaviour
     {
         // Team 0 keeps the angel hand and team 1 keeps the skeleton hand. Any other value changes
         // nothing.
-        if (myTeam == 0)
+        if (myTeam == (int)Team.Angel)
         {
             angelHand.SetActive(true);
             Destroy(skeletonHand);
         }
-        else if (myTeam == 1)
+        else if (myTeam == (int)Team.Skeleton)
         {
             skeletonHand.SetActive(true);
             Destroy(angelHand);
@@ -32,7 +32,7 @@ public class FpWeapon : MonoBehaviour
     public void ChangeTankMaterial(int damageType)
     {
         // Damage type 0 means heal, and every other value uses the hurt material.
-        Material newMat = damageType == 0 ? healMat : hurtMat;
+        Material newMat = damageType == (int)DamageType.Normal ? healMat : hurtMat;
 
         tankMesh.material = newMat;
     }

@@ -121,7 +121,7 @@ public class GameManager : NetworkBehaviour
             sceneCamera.GetComponent<AudioListener>().enabled = false;
         }
 
-        if (!gameStarted && playerCount >= 2 && !musicSrc.isPlaying)
+        if (!gameStarted && playerCount >= neededPlayerCount && !musicSrc.isPlaying)
         {
             musicSrc.clip = startMusic;
             musicSrc.Play();

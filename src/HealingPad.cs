@@ -49,22 +49,22 @@ public class HealingPad : MonoBehaviour
 
                     if (forAngels)
                     {
-                        if (player.myTeam == 0) // angels
+                        if (player.myTeam == (int)Team.Angel)
                         {
                             player.TakeDamage(-amount, 0);
                         }
-                        else if (player.myTeam == 1) // undead
+                        else if (player.myTeam == (int)Team.Skeleton) // undead
                         {
                             player.TakeDamage(amount, 0);
                         }
                     }
                     else if (!forAngels)
                     {
-                        if (player.myTeam == 1) // undead
+                        if (player.myTeam == (int)Team.Skeleton) // undead
                         {
                             player.TakeDamage(-amount, 0);
                         }
-                        else if (player.myTeam == 0)
+                        else if (player.myTeam == (int)Team.Angel)
                         {
                             player.TakeDamage(amount, 0);
                         }

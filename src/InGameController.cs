@@ -191,13 +191,13 @@ public class InGameController : NetworkBehaviour
 
     [ClientRpc] void RPC_ChangeTeam()
     {
-        if (team == 0)
+        if (team == (int)Team.Angel)
         {
-            team = 1;
+            team = (int)Team.Skeleton;
         }
         else
         {
-            team = 0;
+            team = (int)Team.Angel;
         }
     }
 

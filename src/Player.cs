@@ -102,7 +102,7 @@ public class Player : NetworkBehaviour {
             }
         }
 
-        if (myTeam == 1)
+        if (myTeam == (int)Team.Skeleton)
         {
             Collider coll = GetComponent<CharacterController>();
             GameObject[] undeadWalls = GameObject.FindGameObjectsWithTag("UndeadWall");
@@ -146,7 +146,7 @@ public class Player : NetworkBehaviour {
         // Get default fog amount
         normalFogAmount = RenderSettings.fogDensity;
 
-        mouseSens = PlayerPrefs.GetFloat("mousesensitivity", 2);
+        mouseSens = PlayerPrefs.GetFloat("mousesensitivity", OptionsMenu.defaultMouseSensitivity);
     }
 
     void Update() {
@@ -422,7 +422,7 @@ public class Player : NetworkBehaviour {
     }
 
     void AngelJetpack() {
-        if (myTeam != 0) {
+        if (myTeam != (int)Team.Angel) {
             return;
         }
 
@@ -444,7 +444,7 @@ public class Player : NetworkBehaviour {
 
     void Breathing() {
         // If in skeleton team, don't bother with breath.
-        if (myTeam == 0) {
+        if (myTeam == (int)Team.Angel) {
             if (underwater) {
 
                 // Decrease breath every second
@@ -468,7 +468,7 @@ public class Player : NetworkBehaviour {
     }
 
     public void SetMouseSensitivity() {
-        mouseSens = PlayerPrefs.GetFloat("mousesensitivity", 2);
+        mouseSens = PlayerPrefs.GetFloat("mousesensitivity", OptionsMenu.defaultMouseSensitivity);
     }
 
     void CheckForPlayerName() {
@@ -499,7 +499,7 @@ public class Player : NetworkBehaviour {
 
     void UpdateTeamModel() {
         // So that it won't execute unneccessarily when this is done for each player!
-        if ((myTeam == 0 && angel.activeSelf) || (myTeam == 1 && skeleton.activeSelf)) {
+        if ((myTeam == (int)Team.Angel && angel.activeSelf) || (myTeam == (int)Team.Skeleton && skeleton.activeSelf)) {
             return;
         }
 
@@ -507,7 +507,7 @@ public class Player : NetworkBehaviour {
         NetworkAnimator netAnim = GetComponent<NetworkAnimator>();
         netAnim.enabled = false;
 
-        if (myTeam == 0) {
+        if (myTeam == (int)Team.Angel) {
             angel.SetActive(true);
             skeleton.SetActive(false);
 
@@ -538,7 +538,7 @@ public class Player : NetworkBehaviour {
 
         // Update trail renderer
         if (trail.enabled) {
-            Color color = myTeam == 0 ? Color.green : Color.magenta;
+            Color color = myTeam == (int)Team.Angel ? Color.green : Color.magenta;
             Gradient g = new Gradient();
             g.SetKeys(
                 new GradientColorKey[] { new GradientColorKey(color, 0f), new GradientColorKey(color, 1f) },
@@ -592,7 +592,7 @@ public class Player : NetworkBehaviour {
 
             // Death effect
             Destroy(
-                Instantiate(myTeam == 0 ? angelDeathPrefab : skeletonDeathPrefab, transform.position, Quaternion.LookRotation(Vector3.up)), 
+                Instantiate(myTeam == (int)Team.Angel ? angelDeathPrefab : skeletonDeathPrefab, transform.position, Quaternion.LookRotation(Vector3.up)), 
             1f);
         }
 

@@ -17,7 +17,7 @@ public class Projectile : MonoBehaviour {
         this.ownerID = ownerID;
         this.canKill = canKill;
 
-        Color startColor = damageT == 0 ? Color.green : Color.magenta;
+        Color startColor = damageT == (int)DamageType.Normal ? Color.green : Color.magenta;
 
         Gradient gradient = new Gradient();
         gradient.SetKeys(
@@ -38,7 +38,7 @@ public class Projectile : MonoBehaviour {
         // explosion
         GameObject go = Instantiate(explosion, transform.position, transform.rotation);
 
-        Color myCol = damageT == 0 ? Color.green : Color.magenta;
+        Color myCol = damageT == (int)DamageType.Normal ? Color.green : Color.magenta;
         go.transform.GetComponent<ParticleSystem>().startColor = myCol;
 
         Smoke smoke = go.GetComponent<Smoke>();

@@ -30,18 +30,18 @@ public class Smoke : MonoBehaviour {
 
                 // damage type ifology
                 if (damageT == 0/*angel*/) {
-                    if (player.myTeam == 0) {
+                    if (player.myTeam == (int)Team.Angel) {
                         player.TakeDamage(-damage, ownerId);
                     }
-                    else if (player.myTeam == 1) {
+                    else if (player.myTeam == (int)Team.Skeleton) {
                         player.TakeDamage(damage, ownerId);
                     }
                 }
                 else if (damageT == 1/*undead*/) {
-                    if (player.myTeam == 1) {
+                    if (player.myTeam == (int)Team.Skeleton) {
                         player.TakeDamage(-damage, ownerId);
                     }
-                    else if (player.myTeam == 0) {
+                    else if (player.myTeam == (int)Team.Angel) {
                         player.TakeDamage(damage, ownerId);
                     }
                 }

@@ -45,11 +45,11 @@ public class Teleporter : MonoBehaviour
         if (other.tag == "Player") {
             player = other.GetComponent<Player>();
 
-            if (forAngels && player.myTeam == 0) {
+            if (forAngels && player.myTeam == (int)Team.Angel) {
                 if (player.hasAuthority) FindObjectOfType<UIManager>().ShowTeleport();
                 player.Teleport(destination);
             }
-            else if(!forAngels && player.myTeam == 1) {
+            else if(!forAngels && player.myTeam == (int)Team.Skeleton) {
                 if(player.hasAuthority) FindObjectOfType<UIManager>().ShowTeleport();
                 player.Teleport(destination);
             }

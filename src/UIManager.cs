@@ -320,7 +320,7 @@ public class UIManager : NetworkBehaviour
         // ceiling drops.
         int lastSeconds = Mathf.CeilToInt(delay);
         // The label names the other team, so the player respawns on the opposite side.
-        string nextTeam = (myTeam == 0 ? "<b>a skeleton</b>" : "<b>an angel</b>");
+        string nextTeam = (myTeam == (int)Team.Angel ? "<b>a skeleton</b>" : "<b>an angel</b>");
         respawningText.text = "Respawning as " + nextTeam + " in " + lastSeconds.ToString() + " seconds..";
         while (lastSeconds > 0) {
             delay -= Time.deltaTime;
@@ -386,7 +386,7 @@ public class UIManager : NetworkBehaviour
         //Active appropriate crosshair
         this.accuracy = accuracy;
         crosshair.sizeDelta = (originalCrosshairSize / 2f * accuracy);
-        if (controller.GetTeam() == 0) {
+        if (controller.GetTeam() == (int)Team.Angel) {
             if (!angelCrosshair.activeSelf)
                 angelCrosshair.SetActive(true);
             if (skeletonCrosshair.activeSelf)

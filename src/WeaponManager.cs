@@ -67,7 +67,7 @@ public class WeaponManager : NetworkBehaviour {
     private void Start () {
         player = GetComponent<Player>();
         UI = FindObjectOfType<UIManager>();
-        tpWeaponsRoot = player.myTeam == 0 ? angelTpWeaponsRoot : skeletonTpWeaponsRoot;
+        tpWeaponsRoot = player.myTeam == (int)Team.Angel ? angelTpWeaponsRoot : skeletonTpWeaponsRoot;
 
         if (hasAuthority) {
             recoil = player.GetComponentInChildren<Recoil>();
@@ -219,10 +219,10 @@ public class WeaponManager : NetworkBehaviour {
         }
 
         if (Input.GetKeyDown(KeyCode.Q)) {
-            if (damageType == 0) {
+            if (damageType == (int)DamageType.Normal) {
                 damageType++;
             } else {
-                damageType = 0;
+                damageType = (int)DamageType.Normal;
             }
 
             UI.SetCrosshairColor(damageType);
@@ -392,7 +392,7 @@ public class WeaponManager : NetworkBehaviour {
                             }
                         } else {
                             GameObject hitE = Instantiate(hitEffectPrefab, hit.point, Quaternion.LookRotation(hit.normal));
-                            Color particleColor = damageType == 0 ? Color.green : Color.magenta;
+                            Color particleColor = damageType == (int)DamageType.Normal ? Color.green : Color.magenta;
                             hitE.transform.GetChild(0).GetComponent<ParticleSystem>().startColor = particleColor;
 
                             Destroy(hitE, 2f);
@@ -415,7 +415,7 @@ public class WeaponManager : NetworkBehaviour {
 
                     lineR.SetPositions(pos);
 
-                    if (damageType == 0) {
+                    if (damageType == (int)DamageType.Normal) {
                         Gradient gradient = new Gradient();
                         
                         gradient.SetKeys(
@@ -569,7 +569,7 @@ public class WeaponManager : NetworkBehaviour {
 
         lineR.SetPositions(pos);
 
-        if (damageType == 0) {
+        if (damageType == (int)DamageType.Normal) {
             Gradient gradient = new Gradient();
 
             gradient.SetKeys(
@@ -606,9 +606,9 @@ public class WeaponManager : NetworkBehaviour {
                 Destroy(tpWeaponsRoot.GetChild(0).gameObject);
             }
 
-            if (player.myTeam == 0 && tpWeaponsRoot != angelTpWeaponsRoot) {
+            if (player.myTeam == (int)Team.Angel && tpWeaponsRoot != angelTpWeaponsRoot) {
                 tpWeaponsRoot = angelTpWeaponsRoot;
-            } else if (player.myTeam == 1 && tpWeaponsRoot != skeletonTpWeaponsRoot) {
+            } else if (player.myTeam == (int)Team.Skeleton && tpWeaponsRoot != skeletonTpWeaponsRoot) {
                 tpWeaponsRoot = skeletonTpWeaponsRoot;
             }
 
